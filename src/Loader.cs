@@ -1,0 +1,42 @@
+using UnityEngine;
+using System.Net;
+using System.IO;
+
+
+
+public class Loader
+{
+    public Loader()
+    {
+    }
+
+
+    private static Loader _shard = null;
+    public static Loader shard()
+    {
+        if (_shard == null)
+        {
+            _shard = new Loader();
+        }
+
+        return _shard;
+    }
+
+	public static string sendSyncWebRequest(string url) {
+		string resText = null;
+		try {
+			HttpWebRequest request = WebRequest.Create (url) as HttpWebRequest;
+			if (request != null) {
+				request.Method = "GET";
+
+				HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+				Stream stream = response.GetResponseStream();
+				StreamReader sr = new StreamReader(stream);
+
+				resText = sr.ReadToEnd ();
+			}
+		} catch {
+		}
+		return resText;
+	}
+}
