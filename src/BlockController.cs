@@ -724,6 +724,10 @@ public class BlockController : MonoBehaviour
         // whichever way it breaks.
         PlayManager.Instance.AddUndoEnemy(id, gridPosition.x, gridPosition.y, isHold);
         GetComponent<BoxCollider>().enabled = false;
+        coinIns = (GameObject)Instantiate(CoinPrefab);
+        coinIns.transform.parent = transform.parent.parent.parent;
+        coinIns.transform.position = transform.parent.position;
+        coinIns.GetComponent<CoinController>().ResistCoins(BlockManager.Instance.enemyCoin(GameManager.Instance.CurrentStageNum));
 
         // Monsters are blasted off the screen while other enemies fade like a normal block. Values
         // outside the enum do neither.

@@ -65,9 +65,6 @@ public class CharacterSelectManager : MonoBehaviour {
 		scrollView = scrollInstance.transform.FindChild("ScrollPanel").GetComponent<UIScrollView>();
 		scrollView.verticalScrollBar = scrollbarInstance.GetComponent<UIScrollBar>();
 		SelectedEquip = GameManager.Instance.EquipID;
-		// This runs before setItemAtlas has created any Equip children, so it can only mark an
-		// item that already sits under Equipments.
-		itemSelect();
 
 		string BGName;
 		// Stage numbers at 50 or above use the previous stage's background, so stage 50 shows the
@@ -138,6 +135,7 @@ public class CharacterSelectManager : MonoBehaviour {
 				sprite.spriteName = "item_" + i.ToString("D3");
 			}
 		}
+		itemSelect();
 		
 		//Grid制御
 		Equipments.GetComponent<UIGrid>().repositionNow = true;

@@ -77,15 +77,15 @@ public class ResultManager : MonoBehaviour
 		// NONE hides the coins and specials rows and ITEM hides the coins row. showResult checks
 		// activeSelf on these rows, so they must be deactivated before its first frame runs.
 		switch (DataManager.Instance.bonusDataAt (GameManager.Instance.CurrentStageNum).type) {
-		case DataManager.BONUSTYPE.NONE:
+		case (int)DataManager.BonusType.NONE:
 			CoinsObject.gameObject.SetActive (false);
 			SpecialsObject.gameObject.SetActive (false);
 			break;
-		case DataManager.BONUSTYPE.COIN:
+		case (int)DataManager.BonusType.COIN:
 			if (!DataManager.Instance.isBonusGot (GameManager.Instance.CurrentStageNum) && QuestManager.Instance.isClearedNow ())
 				PlayManager.Instance.addGetCoins (DataManager.Instance.bonusDataAt (GameManager.Instance.CurrentStageNum).value);
 			break;
-		case DataManager.BONUSTYPE.ITEM:
+		case (int)DataManager.BonusType.ITEM:
 			CoinsObject.gameObject.SetActive (false);
 			break;
 		default:
@@ -218,15 +218,15 @@ public class ResultManager : MonoBehaviour
 	void changeBonusIcon(){
 		DataManager.BonusData bon = DataManager.Instance.bonusDataAt (GameManager.Instance.CurrentStageNum);
 		switch (bon.type) {
-		case DataManager.BONUSTYPE.NONE:
+		case (int)DataManager.BonusType.NONE:
 			BonusItem.atlas = null;
 			BonusItemLight.atlas = null;
 			break;
-		case DataManager.BONUSTYPE.COIN:
+		case (int)DataManager.BonusType.COIN:
 			BonusItem.spriteName = "Coin";
 			BonusItemLight.spriteName = "Coin";
 			break;
-		case DataManager.BONUSTYPE.ITEM:
+		case (int)DataManager.BonusType.ITEM:
 			// Item sprite names are padded to three digits, for example value 7 gives
 			// "btn_item_007".
 			BonusItem.spriteName = "btn_item_" + bon.value.ToString("D3");
@@ -235,7 +235,7 @@ public class ResultManager : MonoBehaviour
 		default:
 			break;
 		}
-		if (bon.type != DataManager.BONUSTYPE.NONE) {
+		if (bon.type != (int)DataManager.BonusType.NONE) {
 			if(DataManager.Instance.isBonusGot (GameManager.Instance.CurrentStageNum))
 				BonusItemHasGotIcon.SetActive(true);
 		}
@@ -246,7 +246,7 @@ public class ResultManager : MonoBehaviour
 	/// </summary>
 	void lightBonusIcon(){
 		DataManager.BonusData bon = DataManager.Instance.bonusDataAt (GameManager.Instance.CurrentStageNum);
-		if (bon.type != DataManager.BONUSTYPE.NONE) {
+		if (bon.type != (int)DataManager.BonusType.NONE) {
 			if (!DataManager.Instance.isBonusGot (GameManager.Instance.CurrentStageNum) && QuestManager.Instance.isClearedNow ()) {
 				TweenColor tC = BonusItem.GetComponent<TweenColor>();
 				tC.ResetToBeginning();
@@ -257,9 +257,9 @@ public class ResultManager : MonoBehaviour
 				BonusItemGetNowIcon.SetActive (true);
 				DataManager.Instance.getBonus (GameManager.Instance.CurrentStageNum);
 				switch (bon.type) {
-				case DataManager.BONUSTYPE.COIN:
+				case (int)DataManager.BonusType.COIN:
 					break;
-				case DataManager.BONUSTYPE.ITEM:
+				case (int)DataManager.BonusType.ITEM:
 					DataManager.Instance.getItem(bon.value);
 					break;
 				default:
