@@ -12,13 +12,16 @@ public static class Host {
 	public const string Help = "commands: show, play N, title, drag X Y X Y, tap [X Y | NAME], hint, magic, undo, equip, item N, "
 		+ "option, sound, terms, specify, back, escape, wait SECONDS, quit";
 
-	/// <summary>An Android phone whose saves and download cache live under saveFolder; the Loading scene comes first.</summary>
-	public static AssetServer Start(string saveFolder) {
+	/// <summary>
+	/// An Android phone whose saves and download cache live under saveFolder, with the asset server on this machine
+	/// (by default serving the shipped bundles on a free port); the Loading scene comes first.
+	/// </summary>
+	public static AssetServer Start(string saveFolder, int port = 0, string bundles = null) {
 		Application.platform = RuntimePlatform.Android;
 		Application.dataPath = AppContext.BaseDirectory;
 		Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(saveFolder, "save")).FullName;
 		Application.temporaryCachePath = Directory.CreateDirectory(Path.Combine(saveFolder, "cache")).FullName;
-		AssetServer server = new AssetServer(Path.Combine(AppContext.BaseDirectory, "bundles"));
+		AssetServer server = new AssetServer(bundles ?? Path.Combine(AppContext.BaseDirectory, "bundles"), port);
 		Scenes.Register(server.Url);
 		Application.LoadLevel("Loading");
 		return server;
@@ -35,8 +38,8 @@ public static class Host {
 			int percent = loading == null ? shown : Mathf.RoundToInt(100 * Mathf.Clamp01(loading.loadingGauge.fillAmount));
 			if (percent != shown) output.WriteLine("loading " + (shown = percent) + "%");
 		}
-		// The last data files may still be on their way from the server or the cache.
-		for (int i = 0; i < 30; i++) frame();
+		// The game's data files may still be on their way from the server or the cache.
+		while (Player.Downloading) frame();
 		output.WriteLine("scene: Title");
 		return true;
 	}

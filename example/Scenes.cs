@@ -275,9 +275,10 @@ public static class Scenes {
 			return text.transform.parent.gameObject;
 		});
 	}
-	/// <summary>A dialog that a tap closes; it opens in the middle of the screen.</summary>
+	/// <summary>A dialog that a tap closes; it opens in the middle of the screen, in front of the panel.</summary>
 	static UILabel dialog(string name, string text) {
 		UISprite back = sprite(name, null, "dialog", Screen.width / 2, Screen.height / 2, 640, 1000);
+		back.transform.localPosition += new Vector3(0, 0, -10);
 		back.depth = 50;
 		back.gameObject.AddComponent<ClickToDestroy>();
 		collider(back.gameObject, 640, 1000);

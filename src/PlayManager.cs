@@ -125,6 +125,7 @@ public class PlayManager : MonoBehaviour {
 	}
 
 	public void lightItemIcon() {
+		ItemIcon.spriteName = "btn_item_" + GameManager.Instance.EquipID.ToString("D3");
 		ItemIcon.alpha = 1f;
 	}
 
@@ -205,5 +206,11 @@ public class PlayManager : MonoBehaviour {
 		block.transform.SetSiblingIndex(Mathf.Min(broken.id, BlockManager.Instance.transform.childCount - 1));
 		block.GetComponentInChildren<BlockController>().id = broken.id;
 		Stage.Instance().InitBlockList[broken.id].gameObject = block;
+		// A coin that the break dropped and nobody collected goes with the break.
+		foreach (CoinController coin in BlockManager.Instance.transform.parent.GetComponentsInChildren<CoinController>()) {
+			if (coin.GetComponent<Collider>().enabled && (coin.transform.position - block.transform.position).magnitude < 1f) {
+				Destroy(coin.gameObject);
+			}
+		}
 	}
 }

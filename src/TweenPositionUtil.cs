@@ -29,36 +29,10 @@ public class TweenPositionUtil {
 	}
 
 	/// <summary>
-	/// One screen away towards the named side, e.g. "Right" gives (1, 0), "TopLeft" (-1, 1) and
+	/// One screen away towards the named UIAnchor side, e.g. "Right" gives (1, 0), "TopLeft" (-1, 1) and
 	/// "Center" (0, 0).
 	/// </summary>
-	Vector2 offset(string sideName) {
-		UIAnchor.Side side = (UIAnchor.Side)System.Enum.Parse(typeof(UIAnchor.Side), sideName);
-		Vector2 vector = Vector2.zero;
-		switch (side) {
-		case UIAnchor.Side.BottomLeft:
-		case UIAnchor.Side.Left:
-		case UIAnchor.Side.TopLeft:
-			vector.x = -1;
-			break;
-		case UIAnchor.Side.BottomRight:
-		case UIAnchor.Side.Right:
-		case UIAnchor.Side.TopRight:
-			vector.x = 1;
-			break;
-		}
-		switch (side) {
-		case UIAnchor.Side.BottomLeft:
-		case UIAnchor.Side.Bottom:
-		case UIAnchor.Side.BottomRight:
-			vector.y = -1;
-			break;
-		case UIAnchor.Side.TopLeft:
-		case UIAnchor.Side.Top:
-		case UIAnchor.Side.TopRight:
-			vector.y = 1;
-			break;
-		}
-		return vector;
+	Vector2 offset(string side) {
+		return new Vector2(side.Contains("Left") ? -1 : side.Contains("Right") ? 1 : 0, side.Contains("Bottom") ? -1 : side.Contains("Top") ? 1 : 0);
 	}
 }

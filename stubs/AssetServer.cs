@@ -11,12 +11,14 @@ using System.Threading.Tasks;
 // GET /version.txt, /<lang>/<version>/<platform>/<platform> (manifest), /<lang>/<version>/<platform>/<category>/<name>.
 public class AssetServer : IDisposable {
 	readonly string root;
-	readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+	readonly TcpListener listener;
 
 	public string Url { get; }
 
-	public AssetServer(string root) {
+	/// <summary>Port 0 takes a free port.</summary>
+	public AssetServer(string root, int port = 0) {
 		this.root = Path.GetFullPath(root);
+		listener = new TcpListener(IPAddress.Loopback, port);
 		listener.Start();
 		Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
 		Task.Run(Accept);

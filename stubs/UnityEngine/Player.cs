@@ -59,10 +59,8 @@ namespace UnityEngine {
 			Input.endFrame();
 		}
 
-		/// <summary>Runs frames until the given seconds of game time have passed.</summary>
-		public static void Run(float seconds, float deltaTime = 1f / 60f) {
-			for (float t = 0; t < seconds; t += deltaTime) Frame(deltaTime);
-		}
+		/// <summary>Whether a coroutine waits on a download, or has yet to go on after one.</summary>
+		public static bool Downloading { get { return coroutines.Exists(co => !co.done && co.waitFor is WWW); } }
 
 		/// <summary>Destroys every object and forgets pending work (between tests).</summary>
 		public static void Reset() {
@@ -74,6 +72,7 @@ namespace UnityEngine {
 			loads.Clear();
 			Physics.reset();
 			Input.endFrame();
+			Application.loadedLevelName = string.Empty;
 		}
 
 		internal static void queueLoad(string name, bool additive) { loads.Add(Tuple.Create(name, additive)); }
