@@ -10,9 +10,15 @@ public class HostButton : MonoBehaviour {
 	void OnClick() { action(); }
 }
 
-/// <summary>The title screen's menu (the game's scripts hold no title screen): opens a screen on top.</summary>
+/// <summary>
+/// The title screen's menu (the game's scripts hold no title screen): opens a screen on top. The equipment screen's
+/// back loads the title on top of itself; the title then reloads alone.
+/// </summary>
 public class TitleMenu : MonoBehaviour {
-	void Start() { GameManager.Instance.SceneName = "Title"; }
+	void Start() {
+		GameManager.Instance.SceneName = "Title";
+		if (GameObject.Find("/Character") != null) Application.LoadLevel("Title");
+	}
 	public void open(string scene) { StartCoroutine(LoadLevelUtil.Instance.Additive(scene)); }
 }
 
@@ -126,7 +132,7 @@ public static class Scenes {
 			bc.BlastDuration = 0.3f;
 			bc.StopToDrop = 0.2f;
 			bc.DropTime = 0.4f;
-			body.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			body.gameObject.AddComponent<BoxCollider>();
 			BlockLight light = body.gameObject.AddComponent<BlockLight>();
 			light.Sprites = new List<UISprite> { body };
 			light.LightPower = 0.5f;
@@ -178,7 +184,6 @@ public static class Scenes {
 		BoxCollider goal = collider(obj("Goal", panel, Board.x + 5.5f * Cell, Board.y - 2.5f * Cell), 10, 10);
 		goal.size = new Vector3(10, 10, 30);
 		goal.center = new Vector3(0, 0, 12);
-		goal.isTrigger = true;
 		HintManager hint = obj("HintManager", panel, Board.x, Board.y).AddComponent<HintManager>();
 		hint.ArrowSprite = Player.Asset(() => sprite("Arrow", null, "hint_arrow").gameObject).GetComponent<UISprite>();
 		hint.CursorSprite = Player.Asset(() => sprite("Cursor", null, "hint_cursor", 0, 0, 1, 1).gameObject).GetComponent<UISprite>();

@@ -10,7 +10,6 @@ namespace UnityEngine {
 	public class BoxCollider : Collider {
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
-		public bool isTrigger;
 		internal override bool bounds(out Vector3 min, out Vector3 max) {
 			Vector3 c = transform.TransformPoint(center), s = Vector3.Scale(transform.lossyScale, size) / 2;
 			s = new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z));
@@ -27,7 +26,6 @@ namespace UnityEngine {
 
 	public struct RaycastHit {
 		public Collider collider;
-		public Vector3 point;
 		public float distance;
 	}
 
@@ -57,7 +55,7 @@ namespace UnityEngine {
 				Vector3 min, max;
 				if (!c.bounds(out min, out max) || ray.origin.x < min.x || ray.origin.x > max.x || ray.origin.y < min.y || ray.origin.y > max.y) continue;
 				float distance = min.z - ray.origin.z;
-				if (distance < hit.distance) hit = new RaycastHit { collider = c, distance = distance, point = new Vector3(ray.origin.x, ray.origin.y, min.z) };
+				if (distance < hit.distance) hit = new RaycastHit { collider = c, distance = distance };
 			}
 			return hit.collider != null;
 		}

@@ -169,10 +169,7 @@ namespace UnityEngine {
 			MethodInfo m;
 			if (!methods.TryGetValue(key, out m)) methods[key] = m = pick(mb.GetType(), name, value);
 			if (m == null) return;
-			try {
-				object result = m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { value });
-				if (result is IEnumerator routine) startCoroutine(mb, routine);
-			} catch (TargetInvocationException e) { report(e.InnerException); }
+			try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { value }); } catch (TargetInvocationException e) { report(e.InnerException); }
 		}
 
 		static MethodInfo pick(Type type, string name, object value) {

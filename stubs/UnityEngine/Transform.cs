@@ -48,7 +48,6 @@ namespace UnityEngine {
 			return t;
 		}
 		public Transform FindChild(string path) { return Find(path); }
-		public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
 		public void SetSiblingIndex(int index) {
 			if (parentTransform == null) return;
 			parentTransform.children.Remove(this);
