@@ -150,7 +150,7 @@ public static class Host {
 	/// <summary>The newest active object of that name, "(Clone)" aside.</summary>
 	static GameObject find(string name) { return all().LastOrDefault(go => go.name.Replace("(Clone)", "") == name); }
 
-	/// <summary>What is on screen: the visible widgets (the board's blocks as a map), what plays, the coins.</summary>
+	/// <summary>What is on screen: the visible widgets (the board's blocks as a map), what plays, the saved progress.</summary>
 	public static string View() {
 		StringBuilder s = new StringBuilder("scene: " + Application.loadedLevelName + "\n");
 		foreach (GameObject root in Player.Roots()) describe(root, root.name, 1, s);
@@ -158,7 +158,8 @@ public static class Host {
 		if (SoundManager.Instance != null)
 			foreach (AudioSource a in SoundManager.Instance.GetComponentsInChildren<AudioSource>())
 				if (a.isPlaying) s.AppendLine("audio: " + a.clip.name + " volume " + a.volume.ToString("0.##") + (a.loop ? " (loop)" : ""));
-		if (GameManager.Instance != null) s.AppendLine("coins: " + GameManager.Instance.Coin);
+		GameManager game = GameManager.Instance;
+		if (game != null) s.AppendLine("coins: " + game.Coin + ", cleared stage: " + game.ClearStageNum + ", equipped item: " + game.EquipID + ", sound " + (game.Sound ? "on" : "off"));
 		return s.ToString().TrimEnd();
 	}
 

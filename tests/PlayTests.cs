@@ -66,6 +66,17 @@ public class PlayTests : GameTest {
 		Assert.Null(Coin);
 	}
 
+	[Theory]
+	[InlineData(5, true)] // the plant's own weakness: it breaks and the item icon lights
+	[InlineData(0, false)] // a weapon, but not its weakness
+	public void PlantBreaksOnlyToItsWeakItem(int equip, bool breaks) {
+		GameManager.Instance.SetEquipID(equip);
+		Do("play 3");
+		Do("drag 0 5 5 5");
+		Host.Wait(1);
+		Assert.Equal((breaks, breaks ? 1f : 0.5f), (Gone(4), PlayManager.Instance.ItemIcon.alpha));
+	}
+
 	[Fact]
 	public void TreasureBreaksOnAHeadOnHit() {
 		Do("play 3");
