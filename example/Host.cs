@@ -68,7 +68,9 @@ public static class Host {
 		switch (w[0]) {
 		case "show": return View();
 		case "play":
-			GameManager.Instance.CurrentStageNum = int.Parse(w[1]);
+			int stage = int.Parse(w[1]);
+			if (stage < 1 || stage > DataManager.Instance.maxStageNum()) return "no stage " + w[1];
+			GameManager.Instance.CurrentStageNum = stage;
 			Application.LoadLevel("Play");
 			return "stage " + w[1];
 		case "title":

@@ -19,7 +19,11 @@ public class TitleMenu : MonoBehaviour {
 		GameManager.Instance.SceneName = "Title";
 		if (GameObject.Find("/Character") != null) Application.LoadLevel("Title");
 	}
-	public void open(string scene) { StartCoroutine(LoadLevelUtil.Instance.Additive(scene)); }
+	public void open(string scene) {
+		// Once every stage is cleared, a stage select would stand on the last stage that the data holds.
+		if (scene == "Character") GameManager.Instance.CurrentStageNum = Mathf.Min(GameManager.Instance.CurrentStageNum, DataManager.Instance.maxStageNum());
+		StartCoroutine(LoadLevelUtil.Instance.Additive(scene));
+	}
 }
 
 public static class Scenes {

@@ -326,6 +326,10 @@ public class DataManager
 	{
 		return itemDataDic.Count;
 	}
+	public int maxStageNum ()
+	{
+		return maxStage;
+	}
 
 	public List<Blocks> loadStageBlocks (int stageNum) {
 		// SingleOrDefault throws if two sets share a number and gives null for a missing one,

@@ -42,6 +42,15 @@ public class ScreenTests : GameTest {
 	}
 
 	[Fact]
+	public void EquipmentOpensFromTheTitleOnceEveryStageIsCleared() {
+		GameManager.Instance.ClearStageNum = 3;
+		Start();
+		Do("equip");
+		Assert.Equal(new[] { 0, 1, 3, 5 }, Items().Select(i => i.id).OrderBy(i => i));
+		Assert.Equal("item_Forest", Object.FindObjectOfType<CharacterSelectManager>().StageBackGround.spriteName);
+	}
+
+	[Fact]
 	public void SoundSwitchIsSavedAndAppliedAndBackOrTheBackKeyLeaves() {
 		SoundManager.Instance.BGMPlay(SoundManager.TITLE, true);
 		Do("option");
