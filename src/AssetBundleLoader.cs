@@ -123,6 +123,9 @@ public class AssetBundleLoader : MonoBehaviour
 	private IEnumerator loadBundle(string fileName, string assetName, bool isInstance, bool isDLOnly, onComplete callback)
 	{
 		if (0 >= url.Length || 0 > version || 0 >= language.Length || 0 >= fileName.Length) {
+			if (callback != null) {
+				callback(fileName, assetName, null);
+			}
 			yield break;
 		}
 
@@ -168,7 +171,7 @@ public class AssetBundleLoader : MonoBehaviour
 						} else {
 							if (!createAsset (bundle, fileName, assetName, isInstance, callback)) {
 								if (callback != null) {
-									callback (fileName, assetName, bundle.mainAsset);
+									callback (fileName, assetName, bundle != null ? bundle.mainAsset : null);
 								}
 							}
 						}
@@ -204,7 +207,7 @@ public class AssetBundleLoader : MonoBehaviour
 					} else {
 						if (!createAsset (bundle, fileName, assetName, isInstance, callback)) {
 							if (callback != null) {
-								callback (fileName, assetName, bundle.mainAsset);
+								callback (fileName, assetName, bundle != null ? bundle.mainAsset : null);
 							}
 						}
 					}
@@ -263,7 +266,7 @@ public class AssetBundleLoader : MonoBehaviour
 		if (data != null) {
 			if (data.bundle == null) {
 				data.bundle = bundle;
-			} else if (data.bundle != bundle) {
+			} else if (bundle != null && data.bundle != bundle) {
 				data.bundle.Unload(true);
 				data.bundle = bundle;    			
 			}
@@ -488,7 +491,7 @@ public class AssetBundleLoader : MonoBehaviour
 
 					if (!createAsset(bundle, fileName, assetName, isInstance, callback)) {
 						if (callback != null) {
-							callback(fileName, assetName, bundle.mainAsset);
+							callback(fileName, assetName, bundle != null ? bundle.mainAsset : null);
 						}
 					}
 				} else {
@@ -514,7 +517,7 @@ public class AssetBundleLoader : MonoBehaviour
 
 					if (!createAsset(bundle, fileName, assetName, isInstance, callback)) {
 						if (callback != null) {
-							callback(fileName, assetName, bundle.mainAsset);
+							callback(fileName, assetName, bundle != null ? bundle.mainAsset : null);
 						}
 					}
 				} else {

@@ -209,6 +209,7 @@ public class BlockController : MonoBehaviour
         }
         else
         {
+            touch.position = Input.mousePosition;
             if (Input.GetMouseButtonDown(0))
             {
                 if (!isDrag)
@@ -259,6 +260,7 @@ public class BlockController : MonoBehaviour
             {
                 if (Input.GetMouseButton(0))
                 {
+                    touch.position = Input.mousePosition;
                     dragging();
                 }
             }

@@ -54,8 +54,13 @@ public class FileManager
 		fileName = "." + System.Convert.ToBase64String(Encoding.UTF8.GetBytes(fileName));
 		if (File.Exists (UnityEngine.Application.persistentDataPath + "/" + fileName))
 		{
-			byte[] encData = encryption.decrypt(File.ReadAllBytes(UnityEngine.Application.persistentDataPath + "/" + fileName),fileName);
-			return Encoding.UTF8.GetString(encData);
+			// A damaged or truncated file reads as a missing one, so callers fall back to defaults.
+			try {
+				byte[] encData = encryption.decrypt(File.ReadAllBytes(UnityEngine.Application.persistentDataPath + "/" + fileName),fileName);
+				return Encoding.UTF8.GetString(encData);
+			} catch {
+				return string.Empty;
+			}
 		}else
 		{
 			return string.Empty;

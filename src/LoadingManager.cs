@@ -121,8 +121,10 @@ public class LoadingManager : MonoBehaviour {
 	}
 
 	void gotoTitleScene(){
-		Vector3 pos = textSprite.transform.localPosition;
-		PlayerPrefs.SetFloat(KEY_PROLOGUEPOS,pos.y);
+		if(textSprite != null){
+			Vector3 pos = textSprite.transform.localPosition;
+			PlayerPrefs.SetFloat(KEY_PROLOGUEPOS,pos.y);
+		}
 		Application.LoadLevel("Title");
 	}
 }

@@ -24,6 +24,7 @@ public class DataTests : GameTest {
 		Assert.Equal(info.GetProperty("bonus").GetProperty("value").GetInt32(), Data.loadBonusData(1).value);
 		Assert.Equal(info.GetProperty("tips").GetString(), Data.loadTips(1));
 		Assert.Equal(Json("stage.dat/Stage1.json").GetArrayLength(), Data.loadStageBlocks(1).Count);
+		Start(loading: l => l.textSprite = null); // a Loading scene without the prologue's text goes on to the title too
 	}
 
 	[Fact]
@@ -68,7 +69,7 @@ public class DataTests : GameTest {
 	}
 
 	[Fact]
-	public void EncryptedFilesRoundTripAndBadFilesThrow() {
+	public void EncryptedFilesRoundTripAndDamagedFilesReadAsMissing() {
 		FileManager f = FileManager.Instance;
 		string path = Application.persistentDataPath + "/." + Convert.ToBase64String(Encoding.UTF8.GetBytes("Probe"));
 		f.SaveFileEncrypt("Probe", "hello 123");
@@ -78,9 +79,9 @@ public class DataTests : GameTest {
 		byte[] noise = new byte[32];
 		new System.Random(1).NextBytes(noise);
 		File.WriteAllBytes(path, noise);
-		Assert.ThrowsAny<Exception>(() => f.LoadFileDecrypt("Probe"));
+		Assert.Equal(string.Empty, f.LoadFileDecrypt("Probe"));
 		File.WriteAllBytes(path, new byte[15]);
-		Assert.ThrowsAny<Exception>(() => f.LoadFileDecrypt("Probe"));
+		Assert.Equal(string.Empty, f.LoadFileDecrypt("Probe"));
 	}
 
 	[Fact]

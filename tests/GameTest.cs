@@ -19,12 +19,19 @@ public abstract class GameTest : IDisposable {
 		Start();
 	}
 
-	/// <summary>Starts (or restarts) the program on the same save folder; a new program holds no bundles in memory.</summary>
-	protected void Start(string bundles = null, TextWriter log = null) {
+	/// <summary>
+	/// Starts (or restarts) the program on the same save folder; a new program holds no bundles in memory. The
+	/// Loading scene, once built, goes through loading before it starts.
+	/// </summary>
+	protected void Start(string bundles = null, TextWriter log = null, Action<LoadingManager> loading = null) {
 		Server?.Dispose();
 		Player.Reset();
 		((IDictionary)typeof(AssetBundleLoader).GetField("assetDatas", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		Server = Host.Start(Saves, 0, bundles);
+		if (loading != null) {
+			Player.Frame();
+			loading(LoadingManager.Instance);
+		}
 		Assert.True(Host.LoadToTitle(log ?? TextWriter.Null));
 	}
 

@@ -25,6 +25,9 @@ public class PlayTests : GameTest {
 		Do("undo");
 		Do("undo");
 		Assert.Equal(("0,2", 0), (At(0), Moves));
+		Application.platform = RuntimePlatform.LinuxEditor; // a desktop: the mouse drags
+		Do("drag 0 2 5 2");
+		Assert.Equal(("2,2", 1), (At(0), Moves));
 	}
 
 	[Fact]

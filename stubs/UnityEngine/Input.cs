@@ -16,6 +16,8 @@ namespace UnityEngine {
 		static Touch[] touches = new Touch[0];
 		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 
+		/// <summary>Where the first touch was last.</summary>
+		public static Vector3 mousePosition { get; private set; }
 		public static int touchCount { get { return touches.Length; } }
 		public static Touch GetTouch(int index) { return touches[index]; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && touches.Length > 0 && touches[0].phase == TouchPhase.Began; }
@@ -24,7 +26,7 @@ namespace UnityEngine {
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
 
 		/// <summary>Host: one finger touching at a screen point during the next frame.</summary>
-		public static void SetTouch(TouchPhase phase, Vector2 position) { touches = new[] { new Touch { phase = phase, position = position } }; }
+		public static void SetTouch(TouchPhase phase, Vector2 position) { touches = new[] { new Touch { phase = phase, position = position } }; mousePosition = position; }
 		/// <summary>Host: a key pressed during the next frame.</summary>
 		public static void PressKey(KeyCode key) { keys.Add(key); }
 
