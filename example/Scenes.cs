@@ -12,12 +12,12 @@ public class HostButton : MonoBehaviour {
 
 /// <summary>
 /// The title screen's menu (the game's scripts hold no title screen): opens a screen on top. The equipment screen's
-/// back loads the title on top of itself; the title then reloads alone.
+/// back loads the title on top of the one it was opened from; the older title then goes.
 /// </summary>
 public class TitleMenu : MonoBehaviour {
 	void Start() {
 		GameManager.Instance.SceneName = "Title";
-		if (GameObject.Find("/Character") != null) Application.LoadLevel("Title");
+		foreach (GameObject root in Player.Roots()) if (root != gameObject && root.GetComponent<TitleMenu>() != null) Destroy(root);
 	}
 	public void open(string scene) {
 		// Once every stage is cleared, a stage select would stand on the last stage that the data holds.

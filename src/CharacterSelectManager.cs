@@ -93,7 +93,7 @@ public class CharacterSelectManager : MonoBehaviour {
 		GameObject prefabObj = obj as GameObject;
 		if(prefabObj != null) {
 			StageBackGround.atlas = prefabObj.GetComponent<UIAtlas>();
-			StageBackGround.spriteName = "item_" + assetName.Replace(".prefab",string.Empty);
+			StageBackGround.spriteName = assetName.Replace(".prefab",string.Empty);
 		}
 		else {
 		}
@@ -141,7 +141,7 @@ public class CharacterSelectManager : MonoBehaviour {
 		Equipments.GetComponent<UIGrid>().repositionNow = true;
 		scrollView.ResetPosition();
 
-		StartCoroutine(TweenAlphaUtil.Instance.Lighten(DarkenTime));
+		StartCoroutine(TweenAlphaUtil.Instance.Lighten(LightenTime));
 
 	}
 
@@ -225,7 +225,9 @@ public class CharacterSelectManager : MonoBehaviour {
 	
 	IEnumerator backToTitle(){
 		yield return StartCoroutine(TweenAlphaUtil.Instance.Darken(DarkenTime));
+		yield return StartCoroutine(unloadAssets());
 		yield return StartCoroutine(LoadLevelUtil.Instance.Additive("Title"));
+		Destroy(GameObject.Find("/Character"));
 	}
 
 	/// <summary>

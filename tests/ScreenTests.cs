@@ -31,6 +31,11 @@ public class ScreenTests : GameTest {
 		Do("item 3");
 		Host.Wait(1);
 		Assert.Null(GameObject.Find("/Character"));
+		Do("equip");
+		Do("back");
+		Host.Wait(1);
+		// Back to the title leaves nothing of the screen behind: its root, its lists, its copy of the item atlas.
+		Assert.Equal(new[] { "Title" }, Player.Roots().Where(r => r.GetComponent<GameManager>() == null && r.GetComponent<SoundManager>() == null).Select(r => r.name));
 		Do("play 1");
 		Do("equip");
 		Assert.NotNull(GameObject.Find("/Character"));
@@ -47,7 +52,7 @@ public class ScreenTests : GameTest {
 		Start();
 		Do("equip");
 		Assert.Equal(new[] { 0, 1, 3, 5 }, Items().Select(i => i.id).OrderBy(i => i));
-		Assert.Equal("item_Forest", Object.FindObjectOfType<CharacterSelectManager>().StageBackGround.spriteName);
+		Assert.Equal("Forest", Object.FindObjectOfType<CharacterSelectManager>().StageBackGround.spriteName);
 	}
 
 	[Fact]
