@@ -188,6 +188,7 @@ public class GameManager : MonoBehaviour
 		}
 		else {
 			Destroy(gameObject);
+			return;
 		}
 
 		// Both start one past the last cleared stage, e.g. 12 cleared gives stage 13.

@@ -64,7 +64,9 @@ public class HintManager : MonoBehaviour {
 		// Reapplied every frame so buttons stay locked for as long as a hint is showing.
 		if(usingNow) {
 			for (int i = 0; i < NoUseButtonsWithHint.Count; i ++) {
-				NoUseButtonsWithHint[i].enabled = false;
+				if(NoUseButtonsWithHint[i] != null) {
+					NoUseButtonsWithHint[i].enabled = false;
+				}
 			}
 		} else {
 			for (int i = 0; i < NoUseButtonsWithHint.Count; i ++) {

@@ -29,11 +29,11 @@ public class Loader
 			if (request != null) {
 				request.Method = "GET";
 
-				HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-				Stream stream = response.GetResponseStream();
-				StreamReader sr = new StreamReader(stream);
-
-				resText = sr.ReadToEnd ();
+				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+				using (Stream stream = response.GetResponseStream())
+				using (StreamReader sr = new StreamReader(stream)) {
+					resText = sr.ReadToEnd ();
+				}
 			}
 		} catch {
 		}
