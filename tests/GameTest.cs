@@ -20,8 +20,8 @@ public abstract class GameTest : IDisposable {
 	}
 
 	/// <summary>
-	/// Starts (or restarts) the program on the same save folder; a new program holds no bundles in memory. The
-	/// Loading scene, once built, goes through loading before it starts.
+	/// Starts (or restarts) the program on the same save folder; a new program holds no bundles in memory. loading,
+	/// when given, gets the Loading scene's LoadingManager once the scene is built, before it starts.
 	/// </summary>
 	protected void Start(string bundles = null, TextWriter log = null, Action<LoadingManager> loading = null) {
 		Server?.Dispose();
