@@ -46,7 +46,7 @@ public class BlockController : MonoBehaviour
     UISpriteAnimation characterAnimation, princessAnimation;
     int fps, fps_princess;
 
-    int depthMultiplyer = 2;
+    int depthMultiplier = 2;
 
     public float BlastSpeed, BlastLargeTo, BlastRotateTo, BlastMoveTo, BlastDuration;
     public float StopToDrop, DropTime;
@@ -152,19 +152,19 @@ public class BlockController : MonoBehaviour
         {
             // Each row adds 2 to the depth, so blocks lower on the board draw over those above
             // them.
-            ShadowSprite.depth += gridPosition.y * depthMultiplyer;
+            ShadowSprite.depth += gridPosition.y * depthMultiplier;
         }
         if (CharacterSprite != null)
         {
-            CharacterSprite.depth += gridPosition.y * depthMultiplyer;
+            CharacterSprite.depth += gridPosition.y * depthMultiplier;
         }
         if (PrincessSprite != null)
         {
-            PrincessSprite.depth += gridPosition.y * depthMultiplyer;
+            PrincessSprite.depth += gridPosition.y * depthMultiplier;
         }
         if (CrackSprite != null)
         {
-            CrackSprite.depth += gridPosition.y * depthMultiplyer;
+            CrackSprite.depth += gridPosition.y * depthMultiplier;
         }
 
         snapTime = 0.1f;
@@ -680,7 +680,7 @@ public class BlockController : MonoBehaviour
             {
                 // Raises every part except the "Sprite" child by the full row range (Column*2), so
                 // the falling enemy draws above blocks in every row.
-                widget[i].depth += BlockManager.Instance.Column * depthMultiplyer;
+                widget[i].depth += BlockManager.Instance.Column * depthMultiplier;
             }
         }
 
@@ -729,7 +729,7 @@ public class BlockController : MonoBehaviour
         coinIns = (GameObject)Instantiate(CoinPrefab);
         coinIns.transform.parent = transform.parent.parent.parent;
         coinIns.transform.position = transform.parent.position;
-        coinIns.GetComponent<CoinController>().ResistCoins(BlockManager.Instance.enemyCoin(GameManager.Instance.CurrentStageNum));
+        coinIns.GetComponent<CoinController>().RegisterCoins(BlockManager.Instance.enemyCoin(GameManager.Instance.CurrentStageNum));
 
         // Monsters are blasted off the screen while other enemies fade like a normal block. Values
         // outside the enum do neither.

@@ -13,7 +13,7 @@ public class CoinController : MonoBehaviour {
 	public Color AddCoinLabelColor;
 	public float Duration = 1f;
 
-	public void ResistCoins(int coins) {
+	public void RegisterCoins(int coins) {
 		Coins = coins;
 	}
 

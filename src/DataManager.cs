@@ -289,11 +289,11 @@ public class DataManager
 		GameManager.Instance.SetItemGetData(JsonMapper.ToJson(getDataList));
 
 		//コイン
-		List<bool> getDataList2 = new List<bool>();
-		foreach(StageData item in stageDataDic.Values){
-			getDataList2.Add(item.bonus.isGot);
+		List<bool> bonusGetDataList = new List<bool>();
+		foreach(StageData stage in stageDataDic.Values){
+			bonusGetDataList.Add(stage.bonus.isGot);
 		}
-		GameManager.Instance.SetBonusGetData(JsonMapper.ToJson(getDataList2));
+		GameManager.Instance.SetBonusGetData(JsonMapper.ToJson(bonusGetDataList));
 
 	}
 	

@@ -101,10 +101,10 @@ public class FileManager
 			aes.Key = pass;
 						
 			byte[] iv = new byte[16];
-			System.Security.Cryptography.RNGCryptoServiceProvider rngrng = new System.Security.Cryptography.RNGCryptoServiceProvider();
+			System.Security.Cryptography.RNGCryptoServiceProvider rng = new System.Security.Cryptography.RNGCryptoServiceProvider();
 			// A fresh random IV is made on each save and written in front of the ciphertext, so
 			// decrypt reads it from the first 16 bytes.
-			rngrng.GetNonZeroBytes(iv);
+			rng.GetNonZeroBytes(iv);
 			aes.IV = iv;
 			
 			byte[] source = data;
@@ -154,24 +154,24 @@ public class FileManager
 			aes.IV = iv;
 			System.Array.Copy(data,16,source,0,data.Length - 16);
 						
-			System.Security.Cryptography.ICryptoTransform encryptor = aes.CreateDecryptor(aes.Key, aes.IV);
+			System.Security.Cryptography.ICryptoTransform decryptor = aes.CreateDecryptor(aes.Key, aes.IV);
 	        System.IO.MemoryStream ms = new System.IO.MemoryStream();
 	        System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(
 	        ms,
-	        encryptor,
+	        decryptor,
 	        System.Security.Cryptography.CryptoStreamMode.Write);
-	        byte[] enc = new byte[0];
+	        byte[] dec = new byte[0];
 	        
 	        cs.Write(source, 0, source.Length);
 	        // A wrong key or a damaged file usually shows as a padding error thrown here.
 	        cs.FlushFinalBlock();
-	        enc = ms.ToArray();
+	        dec = ms.ToArray();
 			
 	        ms.Close();
 	        cs.Close();
 			
-			encryptor.Dispose();
-			return enc;
+			decryptor.Dispose();
+			return dec;
 		}
 	}
 }

@@ -277,7 +277,7 @@ public class HintManager : MonoBehaviour {
 		}
 	}
 
-	public void resistNoUseButton(GameObject button) {
+	public void registerNoUseButton(GameObject button) {
 		NoUseButtonsWithHint.Add(button.GetComponent<BoxCollider>());
 	}
 

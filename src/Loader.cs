@@ -11,15 +11,15 @@ public class Loader
     }
 
 
-    private static Loader _shard = null;
-    public static Loader shard()
+    private static Loader _shared = null;
+    public static Loader shared()
     {
-        if (_shard == null)
+        if (_shared == null)
         {
-            _shard = new Loader();
+            _shared = new Loader();
         }
 
-        return _shard;
+        return _shared;
     }
 
 	public static string sendSyncWebRequest(string url) {

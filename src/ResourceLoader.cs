@@ -263,11 +263,11 @@ public class ResourceLoader : MonoBehaviour {
 
 			assetLoader.downloadAllAssets(ignoreStrings, callback);
 		} else {
-			StartCoroutine (retryDwonloadAll(callback));
+			StartCoroutine (retryDownloadAll(callback));
 		}
 	}
 
-	private IEnumerator retryDwonloadAll(AssetBundleLoader.onComplete callback) {
+	private IEnumerator retryDownloadAll(AssetBundleLoader.onComplete callback) {
 		yield return new WaitForSeconds(0.2f);
 		downloadAllAssets (callback);
 	}
@@ -289,11 +289,11 @@ public class ResourceLoader : MonoBehaviour {
 		
 			assetLoader.createSaveAssetInstance (filePath, assetName, isInstance, callback);
 		} else if (assetLoader == null) {
-			StartCoroutine (retryResouceLoad(type, suffix, assetName, isInstance, callback));
+			StartCoroutine (retryResourceLoad(type, suffix, assetName, isInstance, callback));
 		}
 	}
 
-	private IEnumerator retryResouceLoad(ResourceType type, string suffix, string assetName, bool isInstance, AssetBundleLoader.onComplete callback) {
+	private IEnumerator retryResourceLoad(ResourceType type, string suffix, string assetName, bool isInstance, AssetBundleLoader.onComplete callback) {
 		yield return new WaitForSeconds(0.2f);
 		resourceLoad (type, suffix, assetName, isInstance, callback);
 	}
