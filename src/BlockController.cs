@@ -289,7 +289,7 @@ public class BlockController : MonoBehaviour
 
                 isDrag = true;
 
-                (GetComponent<BlockLight>() as BlockLight).Tapped();
+                GetComponent<BlockLight>().Tapped();
 
                 if (!canBrokenByTap)
                 {
@@ -382,7 +382,7 @@ public class BlockController : MonoBehaviour
                 isDrag = false;
             }
 
-            (GetComponent<BlockLight>() as BlockLight).Untapped();
+            GetComponent<BlockLight>().Untapped();
 
             //undoを記録
             if (undoTemp.x != gridPosition.x || undoTemp.y != gridPosition.y)
@@ -726,7 +726,7 @@ public class BlockController : MonoBehaviour
         // whichever way it breaks.
         PlayManager.Instance.AddUndoEnemy(id, gridPosition.x, gridPosition.y, isHold);
         GetComponent<BoxCollider>().enabled = false;
-        coinIns = (GameObject)Instantiate(CoinPrefab);
+        coinIns = Instantiate(CoinPrefab);
         coinIns.transform.parent = transform.parent.parent.parent;
         coinIns.transform.position = transform.parent.position;
         coinIns.GetComponent<CoinController>().RegisterCoins(BlockManager.Instance.enemyCoin(GameManager.Instance.CurrentStageNum));
@@ -826,7 +826,7 @@ public class BlockController : MonoBehaviour
 
         if (transform.parent.name.Contains("Enemy_block"))
         {
-            BlockController opponentBlock = col.gameObject.GetComponent<BlockController>() as BlockController;
+            BlockController opponentBlock = col.gameObject.GetComponent<BlockController>();
             if (opponentBlock != null)
             {
                 Vector2 enemyToBlock = col.transform.position - transform.position;
@@ -880,7 +880,7 @@ public class BlockController : MonoBehaviour
 
         if (transform.parent.name.Contains("Item_block"))
         {
-            BlockController opponentBlock = col.gameObject.GetComponent<BlockController>() as BlockController;
+            BlockController opponentBlock = col.gameObject.GetComponent<BlockController>();
             if (opponentBlock != null)
             {
                 Vector2 enemyToBlock = col.transform.position - transform.position;

@@ -43,19 +43,19 @@ public class CharacterSelectManager : MonoBehaviour {
 		Transform parent = GameObject.Find("/Character/UI Root (2D)").transform;
 		// statusロード
 		statusPrefab = Resources.Load<GameObject>("Prefabs/Character/Status");
-		statusInstance = (GameObject)Instantiate(statusPrefab);
+		statusInstance = Instantiate(statusPrefab);
 		statusInstance.transform.parent = parent;
 		statusInstance.transform.localPosition = statusPrefab.transform.localPosition;
 		statusInstance.transform.localScale = Vector3.one;
 		// scrollロード
 		scrollPrefab = Resources.Load<GameObject>("Prefabs/Character/Scroll");
-		scrollInstance = (GameObject)Instantiate(scrollPrefab);
+		scrollInstance = Instantiate(scrollPrefab);
 		scrollInstance.transform.parent = parent;
 		scrollInstance.transform.localPosition = scrollPrefab.transform.localPosition;
 		scrollInstance.transform.localScale = Vector3.one;
 		//scrollbarロード
 		scrollbarPrefab = Resources.Load<GameObject>("Prefabs/Character/Scrollbar");
-		scrollbarInstance = (GameObject)Instantiate(scrollbarPrefab);
+		scrollbarInstance = Instantiate(scrollbarPrefab);
 		scrollbarInstance.transform.parent = parent;
 		scrollbarInstance.transform.localPosition = scrollbarPrefab.transform.localPosition;
 		scrollbarInstance.transform.localScale = Vector3.one;
@@ -102,7 +102,7 @@ public class CharacterSelectManager : MonoBehaviour {
 	private void onLoadedItems(string fileName,string assetName,object obj) {
 		GameObject prefabObj = obj as GameObject;
 		if(prefabObj != null) {
-			itemAtlasInstance = (UIAtlas)Instantiate(prefabObj.GetComponent<UIAtlas>());
+			itemAtlasInstance = Instantiate(prefabObj.GetComponent<UIAtlas>());
 		}
 		else {
 		}
@@ -122,7 +122,7 @@ public class CharacterSelectManager : MonoBehaviour {
 			// Child ids are the loop index, so they match item ids only while item ids run from 0
 			// without gaps.
 			equipItemPrefab = Resources.Load<GameObject>("Prefabs/Character/Equip");
-			GameObject itemInstance = (GameObject)Instantiate(equipItemPrefab);
+			GameObject itemInstance = Instantiate(equipItemPrefab);
 			//生成したインスタンスの親をEquipmentsに設定
 			itemInstance.transform.parent = Equipments.transform;
 			itemInstance.GetComponent<CharacterSelectItem>().id = i;

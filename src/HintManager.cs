@@ -173,11 +173,11 @@ public class HintManager : MonoBehaviour {
 			BlockController bc = blocks.GetChild(num).GetComponentInChildren<BlockController>();
 			// Steps whose block already sits on the target are skipped and do not count against
 			// hintLeft.
-			if(Mathf.RoundToInt(bc.gridPosition.x)== hintPos.x && Mathf.RoundToInt(bc.gridPosition.y) == hintPos.y) continue;
+			if(bc.gridPosition.x == hintPos.x && bc.gridPosition.y == hintPos.y) continue;
 			
-			UISprite arrow = (Instantiate(ArrowSprite) as UISprite);
-			UISprite fromCursor = (Instantiate(CursorSprite) as UISprite);
-			UISprite toCursor = (Instantiate(CursorSprite) as UISprite);
+			UISprite arrow = Instantiate(ArrowSprite);
+			UISprite fromCursor = Instantiate(CursorSprite);
+			UISprite toCursor = Instantiate(CursorSprite);
 
 
 			fromCursor.transform.parent = transform;			
@@ -208,7 +208,7 @@ public class HintManager : MonoBehaviour {
 			arrow.width *= Mathf.Abs((bc.isVertical)? hintPos.y - bc.gridPosition.y : hintPos.x - bc.gridPosition.x);
 			
 			// 블록이 원하는 대로 움직이면  (반올림했을때 숫자가 정수가 되고, 움직이고 있지 않을 때)   힌트 화살표를 제거한다.
-			while( Mathf.RoundToInt( bc.gridPosition.x) != hintPos.x ||  Mathf.RoundToInt(bc.gridPosition.y) != hintPos.y || bc.isDrag) {
+			while( bc.gridPosition.x != hintPos.x ||  bc.gridPosition.y != hintPos.y || bc.isDrag) {
 				
 				// If Reset destroyed the cursors the child count hits zero; the coroutine stops
 				// without clearing usingNow, which Reset already set.

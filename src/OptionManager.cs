@@ -46,7 +46,7 @@ public class OptionManager : MonoBehaviour {
 		SoundManager.Instance.SEPlay(SoundManager.TAP);
 
 		if(TermsObject != null){ 
-			GameObject terms = (GameObject)Instantiate(TermsObject);
+			GameObject terms = Instantiate(TermsObject);
 			// Requires an object named "Option_Panel" in the scene; the copy is parented to it and
 			// scale reset to one.
 			terms.transform.parent = GameObject.Find("Option_Panel").transform;
@@ -59,7 +59,7 @@ public class OptionManager : MonoBehaviour {
 		SoundManager.Instance.SEPlay(SoundManager.TAP);
 
 		if(SpecifyObject != null){ 
-			GameObject ins = (GameObject)Instantiate(SpecifyObject);
+			GameObject ins = Instantiate(SpecifyObject);
 			ins.transform.parent = GameObject.Find("Option_Panel").transform;
 			ins.transform.localScale = Vector3.one;
 		}

@@ -191,10 +191,10 @@ public class ResultManager : MonoBehaviour
 		}
 		yield return StartCoroutine(TweenPositionUtil.Instance.MoveAnchorVector(anchor,0.3f,-Vector2.right));
 		//個々のリザルトをだんだん表示する
-		yield return StartCoroutine(ClearTimeObject.GetComponent<ResultItem>().showAnimation());
-		yield return StartCoroutine(TurnsObject.GetComponent<ResultItem>().showAnimation());
+		yield return StartCoroutine(ClearTimeObject.showAnimation());
+		yield return StartCoroutine(TurnsObject.showAnimation());
 		if(CoinsObject.gameObject.activeSelf)
-			yield return StartCoroutine(CoinsObject.GetComponent<ResultItem>().showAnimation());
+			yield return StartCoroutine(CoinsObject.showAnimation());
 		if(SpecialsObject.gameObject.activeSelf){
 		}
 		// Runs after the rows have appeared, so the bonus highlight and its sound come last.
