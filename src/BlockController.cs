@@ -274,9 +274,8 @@ public class BlockController : MonoBehaviour
 
         if (!isEnemy && !isTreasure)
         {
-            Ray ray = new Ray();
-            ray = Camera.main.ScreenPointToRay(touch.position);
-            RaycastHit hit = new RaycastHit();
+            Ray ray = Camera.main.ScreenPointToRay(touch.position);
+            RaycastHit hit;
 
             if (Physics.Raycast(ray, out hit) && hit.collider.gameObject == gameObject)
             {
@@ -331,9 +330,7 @@ public class BlockController : MonoBehaviour
         // Blocks that have reached the goal stop following the pointer.
         if (isDrag && !isEnemy && !isGoal)
         {
-            Vector3 curScreenPoint = Vector3.zero;
-
-            curScreenPoint = (Vector3)touch.position + offset;
+            Vector3 curScreenPoint = (Vector3)touch.position + offset;
 
             // A block moves only along its own axis. The other coordinate is kept.
             if (isVertical)

@@ -181,7 +181,6 @@ public class BlockManager : MonoBehaviour {
 	// Game 모드용
 	public GameObject CreateBlock(DataManager.Blocks blockData){
 	
-		bool isVert = true;
 		GameObject instance = null;
 		// A Type outside these four leaves instance null, and the next line then throws.
 		switch(blockData.Type) {
@@ -250,7 +249,7 @@ public class BlockManager : MonoBehaviour {
 					bsp.spriteName = BLOCKLONG_L;
 				}
 			}
-			else if(isVertical == isVert) {
+			else if(isVertical) {
 				if(bc.LengthRatio == 2) {
 					instance.name = BLOCKSHORT_H;
 					bsp.spriteName = BLOCKSHORT_H;

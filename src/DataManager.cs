@@ -199,8 +199,7 @@ public class DataManager
 				if(getDataList == null) {
 					getDataList = new List<bool>();
 				}
-			string dataText = textAsset.text;
-				JsonData jsonData = JsonMapper.ToObject(dataText);
+				JsonData jsonData = JsonMapper.ToObject(textAsset.text);
 					int stageNum = (int)(jsonData["no"]);
 					QuestData quest = new QuestData((int)(jsonData["quest"]["type"]),(int)(jsonData["quest"]["value"]));
 					BonusData bonus;
@@ -240,8 +239,7 @@ public class DataManager
 	{
 		TextAsset textAsset = obj as TextAsset;
 		if(textAsset != null) {
-			string dataText = textAsset.text;
-			List<Blocks> block = JsonMapper.ToObject<List<Blocks>> (dataText);
+			List<Blocks> block = JsonMapper.ToObject<List<Blocks>> (textAsset.text);
 			// Block sets are keyed by the number in the file name, e.g. "Stage12" gives 12, and
 			// they are added in the order the callbacks arrive.
 			int no = int.Parse(assetName.Replace("Stage", string.Empty));

@@ -69,7 +69,7 @@ public class FileManager
 
 	//暗号化クラス
 	class Encryption {
-		AesManaged aes = new AesManaged();
+		AesManaged aes;
 
 		public Encryption()
 		{
@@ -107,18 +107,15 @@ public class FileManager
 			rng.GetNonZeroBytes(iv);
 			aes.IV = iv;
 			
-			byte[] source = data;
 			System.Security.Cryptography.ICryptoTransform encryptor = aes.CreateEncryptor(aes.Key, aes.IV);
 	        System.IO.MemoryStream ms = new System.IO.MemoryStream();
 	        System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(
 	        ms,
 	        encryptor,
 	        System.Security.Cryptography.CryptoStreamMode.Write);
-	        byte[] enc = new byte[0];
-	        
-	        cs.Write(source, 0, source.Length);
+	        cs.Write(data, 0, data.Length);
 	        cs.FlushFinalBlock();
-	        enc = ms.ToArray();
+	        byte[] enc = ms.ToArray();
 
 			
 	        ms.Close();
@@ -160,12 +157,10 @@ public class FileManager
 	        ms,
 	        decryptor,
 	        System.Security.Cryptography.CryptoStreamMode.Write);
-	        byte[] dec = new byte[0];
-	        
 	        cs.Write(source, 0, source.Length);
 	        // A wrong key or a damaged file usually shows as a padding error thrown here.
 	        cs.FlushFinalBlock();
-	        dec = ms.ToArray();
+	        byte[] dec = ms.ToArray();
 			
 	        ms.Close();
 	        cs.Close();

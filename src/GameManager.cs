@@ -128,16 +128,13 @@ public class GameManager : MonoBehaviour
 			return isShowAd;
 		}
 		private set {
-			string isShowAd = value.ToString();
-			FileManager.Instance.SaveFileEncrypt(SHOWADS,isShowAd);
+			FileManager.Instance.SaveFileEncrypt(SHOWADS,value.ToString());
 		}
 	}
 
 	public string ItemGetData {
 		get {
-			string data = string.Empty;
-			data = FileManager.Instance.LoadFileDecrypt(GETITEM);
-			return data;
+			return FileManager.Instance.LoadFileDecrypt(GETITEM);
 		}
 		private set {
 			FileManager.Instance.SaveFileEncrypt(GETITEM,value);
@@ -146,8 +143,7 @@ public class GameManager : MonoBehaviour
 
 	public int EquipID {
 		get {
-			string data = string.Empty;
-			data = FileManager.Instance.LoadFileDecrypt(EQUIPID);
+			string data = FileManager.Instance.LoadFileDecrypt(EQUIPID);
 			int id;
 			try{
 				id = int.Parse(data);
@@ -163,9 +159,7 @@ public class GameManager : MonoBehaviour
 
 	public string BonusData {
 		get {
-			string data = string.Empty;
-			data = FileManager.Instance.LoadFileDecrypt(BONUSDATA);
-			return data;
+			return FileManager.Instance.LoadFileDecrypt(BONUSDATA);
 		}
 		private set {
 			FileManager.Instance.SaveFileEncrypt(BONUSDATA,value);

@@ -95,8 +95,7 @@ public class HintManager : MonoBehaviour {
 		
 		TextAsset textAsset = obj as TextAsset;
 		if( textAsset != null ) {
-			List<HintData> hintDatListTemp = convertArrayToHintData(JsonMapper.ToObject< List<int[]> >(textAsset.text));
-			hintDataList = hintDatListTemp;
+			hintDataList = convertArrayToHintData(JsonMapper.ToObject< List<int[]> >(textAsset.text));
 		}
 		else
 		{
@@ -105,8 +104,6 @@ public class HintManager : MonoBehaviour {
 	}
 
 	List<HintData>  CompareHintAndUndo(List<HintData> hintData) {
-		// tempHint is the same list as the argument, so removals change the caller's list.
-		List<HintData> tempHint = hintData;
 		List<HintData> tempBlocks = new List<HintData>();
 		// Save Scene
 		for (int i = 0; i < Stage.Instance().InitBlockList.Count; i ++) {
@@ -124,21 +121,21 @@ public class HintManager : MonoBehaviour {
 			// j is reset to 0 each pass, so only the head of the hint list is ever compared and
 			// removed; an empty list throws.
 			int j = 0;
-			if(tempHint[j].id == tempBlocks[i].id && tempHint[j].position == tempBlocks[i].position) {
-				tempHint.RemoveAt(j);
+			if(hintData[j].id == tempBlocks[i].id && hintData[j].position == tempBlocks[i].position) {
+				hintData.RemoveAt(j);
 			}
 			else j ++;
 		}
 		
 		for (int i = 0; i < moveDataList.Count; i ++) {
 			int j = 0;
-			if(tempHint[j].id == moveDataList[i].id && tempHint[j].position == moveDataList[i].position) {
-				tempHint.RemoveAt(j);
+			if(hintData[j].id == moveDataList[i].id && hintData[j].position == moveDataList[i].position) {
+				hintData.RemoveAt(j);
 			}
 			else j ++;
 		}
 
-		return tempHint;
+		return hintData;
 	}
 
 

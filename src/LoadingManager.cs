@@ -58,8 +58,7 @@ public class LoadingManager : MonoBehaviour {
 
 		if(textSprite != null && 0 < textStep){
 			Vector3 pos = textSprite.transform.localPosition;
-			float savedPosY = PlayerPrefs.GetFloat (KEY_PROLOGUEPOS,textStartPosY);
-			pos.y = savedPosY;
+			pos.y = PlayerPrefs.GetFloat (KEY_PROLOGUEPOS,textStartPosY);
 			textSprite.transform.localPosition = pos;
 		}
 	}
