@@ -242,7 +242,7 @@ public class GameManager : MonoBehaviour
 			return false;
 		}
 		// Rejects any spend that would take the cached count below zero.
-		if (coin - minusCount >= 0){
+		if (coin - minusCount >= COINMIN){
 			Coin = Coin - minusCount;
 			return true;
 		}

@@ -279,7 +279,7 @@ public class HintManager : MonoBehaviour {
 	}
 
 
-	const int HINTWAY = 3;
+	public const int HINTWAY = 3;
 
 	static HintManager instance;
 

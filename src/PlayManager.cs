@@ -146,7 +146,7 @@ public class PlayManager : MonoBehaviour {
 		SoundManager.Instance.SEPlay(SoundManager.TAP);
 		if (HintManager.Instance.usingNow) return;
 		usedHint = true;
-		HintManager.Instance.ShowHintData(3);
+		HintManager.Instance.ShowHintData(HintManager.HINTWAY);
 	}
 
 	public void useMagic() {
