@@ -128,7 +128,8 @@ public class GameManager : MonoBehaviour
 			return isShowAd;
 		}
 		private set {
-			FileManager.Instance.SaveFileEncrypt(SHOWADS,value.ToString());
+			string isShowAd = value.ToString();
+			FileManager.Instance.SaveFileEncrypt(SHOWADS,isShowAd);
 		}
 	}
 
