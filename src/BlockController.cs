@@ -387,7 +387,7 @@ public class BlockController : MonoBehaviour
                 PlayManager.Instance.AddUndo(undoTemp);
                 PlayManager.Instance.addMovesCount();
                 PlayerPrefs.SetInt("Slide", PlayerPrefs.GetInt("Slide", 0) + 1);
-                SoundManager.Instance.SEPlay(SoundManager.BLOCKHIT);
+                SoundManager.Instance.SEPlay("BlockHit");
             }
 
             // Edges are recomputed for the block's position at the moment of release.
@@ -463,7 +463,7 @@ public class BlockController : MonoBehaviour
             // This works only while canBrokenByTap is set, and tap-breaking is then switched off
             // again through BlockManager.
             BreakBlock();
-            SoundManager.Instance.SEPlay(SoundManager.BREAKENEMY);
+            SoundManager.Instance.SEPlay("BreakEnemy");
             BlockManager.Instance.setBroken(false);
         }
     }
@@ -710,7 +710,7 @@ public class BlockController : MonoBehaviour
     void breakItemBlock(bool isHold)
     {
         GetComponent<BoxCollider>().enabled = false;
-        SoundManager.Instance.SEPlay(SoundManager.BREAKITEM);
+        SoundManager.Instance.SEPlay("BreakItem");
         // The undo is recorded before the break animation starts, together with whether the
         // striking block was still being held.
         PlayManager.Instance.AddUndoItem(id, gridPosition.x, gridPosition.y, isHold);
@@ -736,11 +736,11 @@ public class BlockController : MonoBehaviour
                 // The enemy is thrown away from the block that hit it, which is the reverse of the
                 // enemy-to-block vector.
                 StartCoroutine(blastEnemy(-enemyToBlock));
-                SoundManager.Instance.SEPlay(SoundManager.BREAKENEMY);
+                SoundManager.Instance.SEPlay("BreakEnemy");
                 break;
             case (int)EnemyType.NoMonster:
                 BreakBlock();
-                SoundManager.Instance.SEPlay(SoundManager.BREAKPLANT);
+                SoundManager.Instance.SEPlay("BreakPlant");
                 break;
         }
     }
@@ -821,7 +821,7 @@ public class BlockController : MonoBehaviour
             }
         }
 
-        if (transform.parent.name.Contains(BlockManager.ENEMYBLOCK))
+        if (transform.parent.name.Contains("Enemy_block"))
         {
             BlockController opponentBlock = col.gameObject.GetComponent<BlockController>();
             if (opponentBlock != null)
@@ -843,7 +843,7 @@ public class BlockController : MonoBehaviour
                         if ((weakItem == WEAK_ALL && DataManager.Instance.itemDataAt(GameManager.Instance.EquipID).isWeapon || weakItem != WEAK_ALL && weakItem == GameManager.Instance.EquipID || weakItem == WEAK_NOWEAPON))
                         {
                             breakEnemyBlock(enemyToBlock, opponentBlock.isHold);
-                            SoundManager.Instance.SEPlay(SoundManager.BREAKENEMY);
+                            SoundManager.Instance.SEPlay("BreakEnemy");
 
                             // Clearing the entry makes the stage's stored list stop referring to
                             // the enemy, which is only hidden and not destroyed after the blast.
@@ -875,7 +875,7 @@ public class BlockController : MonoBehaviour
             }
         }
 
-        if (transform.parent.name.Contains(BlockManager.ITEMBLOCK))
+        if (transform.parent.name.Contains("Item_block"))
         {
             BlockController opponentBlock = col.gameObject.GetComponent<BlockController>();
             if (opponentBlock != null)

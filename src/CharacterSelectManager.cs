@@ -163,7 +163,7 @@ public class CharacterSelectManager : MonoBehaviour {
 	public void SelectItem(CharacterSelectItem item) {
 		if(SelectedEquip != item.id) {
 			SelectedEquip = item.id;
-			SoundManager.Instance.SEPlay(SoundManager.TAP);
+			SoundManager.Instance.SEPlay("TapButton");
 			if(selectedItem != null) {
 				selectedItem.unselect();
 			}
@@ -172,7 +172,7 @@ public class CharacterSelectManager : MonoBehaviour {
 			GameManager.Instance.SetEquipID(item.id);
 		}
 		else {
-			SoundManager.Instance.SEPlay(SoundManager.TAP);
+			SoundManager.Instance.SEPlay("TapButton");
 			// Outside the Play scene a confirm goes to stage select; inside Play this screen was
 			// stacked on top and is removed to resume.
 			if(GameManager.Instance.SceneName != "Play") {
@@ -218,7 +218,7 @@ public class CharacterSelectManager : MonoBehaviour {
 	}
 	
 	public void BackToTitle(){
-		SoundManager.Instance.SEPlay(SoundManager.BACK);
+		SoundManager.Instance.SEPlay("Back");
 		SoundManager.Instance.BGMStopFadeOut();
 		StartCoroutine(backToTitle());
 	}

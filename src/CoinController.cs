@@ -21,7 +21,7 @@ public class CoinController : MonoBehaviour {
 		StartCoroutine(getAnimation());
 		// Disabling the collider stops a second tap from crediting the coins again.
 		GetComponent<Collider>().enabled = false;
-		SoundManager.Instance.SEPlay(SoundManager.TOUCHCOIN);
+		SoundManager.Instance.SEPlay("TouchCoin");
 		PlayManager.Instance.addGetCoins(Coins);
 	}
 
@@ -68,7 +68,7 @@ public class CoinController : MonoBehaviour {
 		float startTime = Time.time;
 		float currentTime = Time.time;
 		for (int i = 0; i < Coins; i++) {
-			SoundManager.Instance.SEPlay(SoundManager.TOUCHCOIN);
+			SoundManager.Instance.SEPlay("TouchCoin");
 
 			while (currentTime - startTime < duration) {
 				currentTime = Time.time;

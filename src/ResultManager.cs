@@ -71,7 +71,7 @@ public class ResultManager : MonoBehaviour
 	public void showClear(){
 		isShowed = true;
 		SoundManager.Instance.BGMStop ();
-		SoundManager.Instance.SEPlay (SoundManager.STAGECLEAR);
+		SoundManager.Instance.SEPlay ("StageClear");
 		StartCoroutine (goToNextStep ());
 
 		// NONE hides the coins and specials rows and ITEM hides the coins row. showResult checks
@@ -111,7 +111,7 @@ public class ResultManager : MonoBehaviour
 		while (!Input.GetMouseButtonDown (0)) {
 			yield return null;
 		}
-		SoundManager.Instance.SEPlay (SoundManager.TAP);
+		SoundManager.Instance.SEPlay ("TapButton");
 		//リザルトを下にずらす
 		yield return StartCoroutine (removeResults ());
 		// When this screen is loaded into another scene, the "/Result" root is removed after
@@ -266,7 +266,7 @@ public class ResultManager : MonoBehaviour
 					break;
 				}
 				DataManager.Instance.saveItems();
-				SoundManager.Instance.SEPlay(SoundManager.GETITEM);
+				SoundManager.Instance.SEPlay("GetItem");
 			}
 		}
 	}
